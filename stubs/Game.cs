@@ -113,7 +113,7 @@ namespace Landfall.TABS
     {
         public void PlaySoundEffect(string effect, float volume, Vector3 position, SoundEffectVariations.MaterialType material, Transform parent, float pitch)
         {
-            Debug.Log(string.Format("Sound: {0} volume {1} pitch {2}", effect, volume, pitch));
+            Debug.Log(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Sound: {0} volume {1} pitch {2}", effect, volume, pitch));
         }
     }
 

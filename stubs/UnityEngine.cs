@@ -297,7 +297,7 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            return string.Format("({0:F2}, {1:F2}, {2:F2})", x, y, z);
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
         }
     }
 
