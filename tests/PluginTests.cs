@@ -155,12 +155,14 @@ namespace Parkour.Tests
             Assert.True(balance.enabled);
 
             unit.data.Dead = false;
+            Frame();
             unit.Input.hasControl = false;
             Frame();
+            Assert.True(balance.enabled);
             ServiceLocator.GetService<CameraAbilityPossess>().currentUnit = null;
             unit.Input.hasControl = true;
             Frame();
-            Assert.Equal(4f, rigs[0].velocity.z, 3);
+            Assert.Equal(8f, rigs[0].velocity.z, 3);
             Assert.True(balance.enabled);
         }
 

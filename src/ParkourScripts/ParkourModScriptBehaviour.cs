@@ -27,6 +27,10 @@ namespace ParkourScripts
         public float jumpMultiplier = 15000f;
         private bool canJump = true;
         private bool canDash = true;
+        /// <summary>
+        /// True while this behaviour holds the unit's Balance off, so a release turns it back on.
+        /// </summary>
+        private bool steered = false;
         public float stabilizerTorque = 50f;
 
         private Unit unit;
@@ -83,10 +87,11 @@ namespace ParkourScripts
                         }
 
                         // The game's Balance component stays off while steered and is turned back
-                        // on when the unit is dead or has no main rig.
+                        // on when the unit is dead, has no main rig or is released.
                         Balance bal = unit.data.GetComponent<Balance>();
                         if (bal)
                             bal.enabled = false;
+                        steered = true;
                     }
                     else
                     {
@@ -94,6 +99,13 @@ namespace ParkourScripts
                         if (bal)
                             bal.enabled = true;
                     }
+                }
+                else if (steered)
+                {
+                    steered = false;
+                    Balance bal = unit.data.GetComponent<Balance>();
+                    if (bal)
+                        bal.enabled = true;
                 }
             }
             catch (System.Exception e)
