@@ -24,28 +24,28 @@ namespace ParkourScripts
 
             try
             {
-                bool m_toggleTimePressed = playerActions.m_toggleTime.WasPressed;
-                bool m_toggleSlowMotionPressed = playerActions.m_toggleSlowMotion.WasPressed;
-                bool m_toggleSuperSlowPressed = playerActions.m_toggleSuperSlow.WasPressed;
+                bool toggleTimePressed = playerActions.m_toggleTime.WasPressed;
+                bool toggleSlowMotionPressed = playerActions.m_toggleSlowMotion.WasPressed;
+                bool toggleSuperSlowPressed = playerActions.m_toggleSuperSlow.WasPressed;
 
                 // Returns early on frames with no key press, so timeScale changes made elsewhere
                 // are not overwritten every frame.
-                if (!m_toggleTimePressed && !m_toggleSlowMotionPressed && !m_toggleSuperSlowPressed)
+                if (!toggleTimePressed && !toggleSlowMotionPressed && !toggleSuperSlowPressed)
                     return;
 
                 // Only one key counts per frame, in the order pause, slow, very slow. Pressing the
                 // active mode's key again turns it off and restores normal speed.
-                if (m_toggleTimePressed)
+                if (toggleTimePressed)
                 {
                     m_toggledPause = !m_toggledPause;
                     m_toggledSlowmo = m_toggledSuperSlowmo = false;
                 }
-                else if (m_toggleSlowMotionPressed)
+                else if (toggleSlowMotionPressed)
                 {
                     m_toggledSlowmo = !m_toggledSlowmo;
                     m_toggledPause = m_toggledSuperSlowmo = false;
                 }
-                else if (m_toggleSuperSlowPressed)
+                else if (toggleSuperSlowPressed)
                 {
                     m_toggledSuperSlowmo = !m_toggledSuperSlowmo;
                     m_toggledSlowmo = m_toggledPause = false;
