@@ -3,9 +3,7 @@ using InControl;
 using Landfall.TABS;
 using Landfall.TABS_Input;
 using UnityEngine;
-using System.Linq;
 using System.Collections;
-using System.Collections.Generic;
 using Parkour;
 
 namespace ParkourScripts
@@ -197,7 +195,7 @@ namespace ParkourScripts
         public void DynamicMovement(Unit unit, float forwardForce)
         {
             // Sideways input gets a third of the forward force.
-            Vector3 movementDirection = unit.data.characterForwardObject.right * playerActions.m_move.X * (forwardForce / 3) + unit.data.characterForwardObject.forward * playerActions.m_move.Y * (forwardForce);
+            Vector3 movementDirection = unit.data.characterForwardObject.right * playerActions.m_move.X * (forwardForce / 3) + unit.data.characterForwardObject.forward * playerActions.m_move.Y * forwardForce;
 
             foreach (Rigidbody rb in cachedRigidbodies)
                 rb.AddForce(movementDirection / rb.mass, ForceMode.Acceleration);
@@ -208,7 +206,7 @@ namespace ParkourScripts
             if (cachedRigidbodies == null || cachedRigidbodies.Length == 0)
                 return;
 
-            foreach (Rigidbody rb in cachedRigidbodies?.ToArray())
+            foreach (Rigidbody rb in cachedRigidbodies)
             {
                 if (rb)
                 {
@@ -247,8 +245,7 @@ namespace ParkourScripts
 
             if (playerActions.m_possessAttack3.IsPressed)
             {
-                IEnumerable<ConditionalEvent> condEvents = unit.GetComponentsInChildren<ConditionalEvent>();
-                foreach (ConditionalEvent cEvent in condEvents)
+                foreach (ConditionalEvent cEvent in unit.GetComponentsInChildren<ConditionalEvent>())
                 {
                     // Only events marked as player-controllable are triggered.
                     if (cEvent.controllableByPlayer)
