@@ -27,9 +27,9 @@ namespace Parkour
                 ApplyHarmony();
                 // Marked DontDestroyOnLoad so the pause and slow-motion hotkeys keep working after
                 // scene changes.
-                GameObject mgo = new GameObject("ConstTimeApplierObject");
-                DontDestroyOnLoad(mgo);
-                mgo.AddComponent<ConstTimeApplyBehaviour>();
+                GameObject timeControlObject = new GameObject("ConstTimeApplierObject");
+                DontDestroyOnLoad(timeControlObject);
+                timeControlObject.AddComponent<ConstTimeApplyBehaviour>();
                 Debug.Log(modName + " Successfully loaded!");
             }
             catch (System.Exception e)

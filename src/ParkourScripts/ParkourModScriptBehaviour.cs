@@ -19,7 +19,7 @@ namespace ParkourScripts
         /// <summary>
         /// True while a DashCooldown coroutine is running, so each dash starts only one cooldown.
         /// </summary>
-        bool wait = false;
+        bool dashCooldownRunning = false;
         public float dashCooldown = 4f;
         public float dashMultiplier = 1750f;
         public float jumpMultiplier = 15000f;
@@ -71,9 +71,9 @@ namespace ParkourScripts
                             canDash = false;
                             Dash(unit, dashMultiplier);
                         }
-                        else if (!canDash && !wait)
+                        else if (!canDash && !dashCooldownRunning)
                         {
-                            wait = true;
+                            dashCooldownRunning = true;
                             StartCoroutine(DashCooldown(unit, dashCooldown));
                         }
                         if (unit.data.targetData)
@@ -123,9 +123,9 @@ namespace ParkourScripts
 
         public void PlaySound(string soundEffect, float volume, float pitch)
         {
-            SoundPlayer s = ServiceLocator.GetService<SoundPlayer>();
-            if (s)
-                s.PlaySoundEffect(soundEffect, volume, unit.data.mainRig.position, SoundEffectVariations.MaterialType.Default, null, pitch);
+            SoundPlayer soundPlayer = ServiceLocator.GetService<SoundPlayer>();
+            if (soundPlayer)
+                soundPlayer.PlaySoundEffect(soundEffect, volume, unit.data.mainRig.position, SoundEffectVariations.MaterialType.Default, null, pitch);
         }
 
         public IEnumerator JumpRoutine(Unit unit, float jumpForce)
@@ -169,7 +169,7 @@ namespace ParkourScripts
             PlaySound("Effects/Candlehead", 1.5f, 0.7f);
             foreach (Rigidbody rb in cachedRigidbodies)
                 cachedParticles.PlayEffect(2, rb.position, Vector3.up, null);
-            wait = false;
+            dashCooldownRunning = false;
             canDash = true;
         }
 
